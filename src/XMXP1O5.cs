@@ -1,0 +1,221 @@
+using System.Collections.Generic;
+using System.Net.Sockets;
+using ComposerSDK.Command;
+
+namespace ComposerSDK
+{
+    /// <summary>
+    /// Uses the same flag-and-queue model as XMatrixPort. Invoke handles the scanner first, then
+    /// the button, then up to eight queued commands.
+    /// </summary>
+    class XMXP1O5 : Device
+    {
+        private XMXP1O5ScannerCommand CMD_Scanner;
+        private PTL600UClearCommand CMD_Clear600UButton;
+        private PTL600UBtnCleCommand CMD_Clect600UButton;
+
+        private bool fEnableScanner = false;
+        private bool fClearScannerFlag = false;
+
+        private bool fEnableButtonCle = false;
+        private bool fOKButtonNeedCleared = false;
+
+        public bool EnableScanner
+        {
+            get { return fEnableScanner; }
+            set
+            {
+                lock (fLock)
+                {
+                    fEnableScanner = value;
+                }
+            }
+        }
+
+        public bool EnableButtonCle
+        {
+            get { return fEnableButtonCle; }
+            set
+            {
+                lock (fLock)
+                {
+                    fEnableButtonCle = value;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Number of light tower positions. It bounds DisplayLightTower and the loop in DisplayAll.
+        /// </summary>
+        private int fLightHourseCount = 10;
+
+        internal List<ComposerSDK.Command.Command> fDisplayClearCmd = new List<ComposerSDK.Command.Command>();
+
+#region Public
+
+        public XMXP1O5(Bus bus, int address)
+        {
+            this.fBus= bus;
+            this.Address = address;
+
+            CMD_Scanner = new XMXP1O5ScannerCommand(this, this.Address, false);
+            CMD_Clear600UButton = new PTL600UClearCommand(this, this.Address, 16);
+            CMD_Clect600UButton = new PTL600UBtnCleCommand(this, this.Address, true);
+        }
+        
+        public void DisplayInfo(int rankid, string contents, byte lightflag = 0, byte soundflag = 0)
+        {
+            PTL600UDisplayCommand cmd = new PTL600UDisplayCommand(base.Address, rankid, contents, lightflag, soundflag);
+            lock (fLock)
+            {
+                fDisplayClearCmd.Add(cmd);
+            }
+        }
+
+        public void DisplayLightTower(int index, byte lightflag)
+        {
+            // Indexes outside 0 to fLightHourseCount-1 (0 to 9) are dropped without error. The
+            // command takes a 1-based position, so index 0 becomes 1.
+            if (index < 0 || index >= fLightHourseCount)
+                return;
+
+            XMXP1O5LightHouseCommand cmd = new XMXP1O5LightHouseCommand(lightflag, base.Address, index + 1);
+            lock (fLock)
+            {
+                fDisplayClearCmd.Add(cmd);
+            }
+        }
+
+        public void ClearInfo(int flag)
+        {
+            // Clamped to 0 or 1. ClearAll passes -1 directly to reach a value this method cannot.
+            if (flag < 0)
+                flag = 0;
+            else if (flag > 1)
+                flag = 1;
+
+            PTL600UClearCommand cmd = new PTL600UClearCommand(this, this.Address, flag);
+
+            lock (fLock)
+            {
+                fDisplayClearCmd.Add(cmd);
+            }
+        }
+
+        public void ClearButtonPressed()
+        {
+            lock (fLock)
+            {
+                fOKButtonNeedCleared = true;
+            }
+        }
+
+        public void ClearScannedCode()
+        {
+            lock (fLock)
+            {
+                fClearScannerFlag = true;
+            }
+        }
+
+        public override void DisplayAll()
+        {
+            //Dsp 0
+            DisplayInfo(0, "Ad" + Address.ToString(), 32, 0);
+
+            //Light Towere
+            for (int i = 0; i < fLightHourseCount; i++)
+            {
+                DisplayLightTower(i, 50);
+            }
+        }
+
+        public override void ClearAll()
+        {
+            PTL600UClearCommand cmd = new PTL600UClearCommand(this, this.Address, -1);
+
+            lock (fLock)
+            {
+                fDisplayClearCmd.Add(cmd);
+            }
+        }
+
+#endregion
+        internal override void Invoke(Socket socket)
+        {
+            base.Invoke(socket);
+
+            #region Check scanner
+            if (this.fClearScannerFlag)
+            {
+                CMD_Scanner.IsRead = false;
+                CMD_Scanner.Invoke(socket);
+
+                lock (fLock) { fClearScannerFlag = false; }
+            }
+
+            if (fEnableScanner)
+            {
+                CMD_Scanner.IsRead = true;
+                CMD_Scanner.Invoke(socket);
+
+                if (CMD_Scanner.HasScannedCode)
+                {
+                    // The flag stays true while the read code is cleared, then is reset so no
+                    // extra clear waits for the next pass.
+                    lock (fLock) { fClearScannerFlag = true; }
+
+                    CMD_Scanner.IsRead = false;
+                    CMD_Scanner.Invoke(socket);
+
+                    lock (fLock) { fClearScannerFlag = false; }
+                }
+            }
+            #endregion
+
+            #region Check OK Button
+            if (this.fOKButtonNeedCleared)
+            {
+                CMD_Clear600UButton.Invoke(socket);
+
+                lock (fLock) { fOKButtonNeedCleared = false; }
+            }
+
+            if (fEnableButtonCle)
+            {
+                CMD_Clect600UButton.Invoke(socket);
+
+                if (CMD_Clect600UButton.HasReadButtonPressed)
+                {
+                    lock (fLock) { fOKButtonNeedCleared = true; }
+                    CMD_Clear600UButton.Invoke(socket);
+
+                    lock (fLock) { fOKButtonNeedCleared = false; }
+                }
+            }
+            #endregion
+
+            #region Dispose in-buffer light and buzzer cmds
+            int frameCount = 0;
+            // The postfix increment lets eight commands through per pass (frameCount 0 to 7).
+            // DisplayAll queues eleven, so on an empty queue they go out as eight and then three
+            // over two passes.
+            while (fDisplayClearCmd.Count > 0 && frameCount++ < 8)
+            {
+                Command.Command cmd;
+                // The head is read under the lock and removed only after it was sent. If Invoke
+                // throws, it stays queued for the next pass.
+                lock (fLock) { cmd = fDisplayClearCmd[0]; }
+                cmd.Invoke(socket);
+
+                lock (fLock) { fDisplayClearCmd.RemoveAt(0); }
+            }
+            #endregion
+
+        }
+
+
+
+        
+    }
+}
