@@ -71,6 +71,7 @@ namespace ComposerSDK
             this.fBuses = new List<Bus>();
             this.fIPAddress = ipAddress;
             this.fBusCount = busCount;
+            this.SocketReceiveTimeOut = timeout;
             for (int i = 0; i < busCount; i++)
             {
                 // Bus names are numbered from 1, while busIndex in the add methods is numbered

@@ -10,7 +10,7 @@ namespace ComposerSDK
     /// </summary>
     class XMXP1O5 : Device
     {
-        private XMXP1O5ScannerCommand CMD_Scanner;
+        private XIOPortScannerCommand CMD_Scanner;
         private PTL600UClearCommand CMD_Clear600UButton;
         private PTL600UBtnCleCommand CMD_Clect600UButton;
 
@@ -58,7 +58,7 @@ namespace ComposerSDK
             this.fBus= bus;
             this.Address = address;
 
-            CMD_Scanner = new XMXP1O5ScannerCommand(this, this.Address, false);
+            CMD_Scanner = new XIOPortScannerCommand(this, this.Address, false);
             CMD_Clear600UButton = new PTL600UClearCommand(this, this.Address, 16);
             CMD_Clect600UButton = new PTL600UBtnCleCommand(this, this.Address, true);
         }
@@ -79,7 +79,7 @@ namespace ComposerSDK
             if (index < 0 || index >= fLightHourseCount)
                 return;
 
-            XMXP1O5LightHouseCommand cmd = new XMXP1O5LightHouseCommand(lightflag, base.Address, index + 1);
+            XIOPortLightHouseCommand cmd = new XIOPortLightHouseCommand(lightflag, base.Address, index + 1);
             lock (fLock)
             {
                 fDisplayClearCmd.Add(cmd);

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using ComposerSDK.Util;
-using ComposerSDK.DeviceType;
 using ComposerSDK.Log;
 
 namespace ComposerSDK.Command
