@@ -66,10 +66,14 @@ namespace ComposerSDK.Tests
             fXGate.AddXIOPort(15, 0);
             Assert.False(fXGate.Display600U(14, 2, "x"));
             Assert.Contains("rankIndex", fXGate.LatestErrorInfo);
+            Assert.False(fXGate.Clear600U(14, 2));
+            Assert.Contains("rankIndex", fXGate.LatestErrorInfo);
             Assert.False(fXGate.Display700U(15, 10));
             Assert.Contains("lightIndex", fXGate.LatestErrorInfo);
             Assert.False(fXGate.Display900U(14, new List<string> { "01", "02" }, new List<int> { 1 }));
             Assert.Contains("相同", fXGate.LatestErrorInfo);
+            Assert.False(fXGate.Display900U(14, new List<string> { "" }, new List<string> { "" }, new List<string> { "" }, new List<int> { 0 }, new List<string> { "01" }, new List<int> { 1 }, 0, 0, false, 0, new List<string> { "A", "B" }));
+            Assert.Contains("长库位数量", fXGate.LatestErrorInfo);
             Assert.False(fXGate.Display700U(14, 0));
             Assert.Contains("不是灯塔接入器", fXGate.LatestErrorInfo);
             Assert.False(fXGate.Display600U(15, "title"));
