@@ -67,7 +67,7 @@ namespace ComposerSDK
         /// <summary>
         /// 锁定
         /// </summary>
-        public void Lock()
+        internal void Lock()
         {
             lock (fLock)
             {
@@ -78,7 +78,7 @@ namespace ComposerSDK
         /// <summary>
         /// 解锁
         /// </summary>
-        public void UnLock()
+        internal void UnLock()
         {
             lock (fLock)
             {
