@@ -221,8 +221,9 @@ namespace XGateStub
 
         public static void Main(string[] args)
         {
-            XGateStub tStub = new XGateStub(args.Length > 0 ? args[0] : "127.0.0.1", Console.Out);
-            Console.WriteLine("XGate stand-in listening on {0}:{1}", args.Length > 0 ? args[0] : "127.0.0.1", Port);
+            string tAddress = args.Length > 0 ? args[0] : "127.0.0.1";
+            XGateStub tStub = new XGateStub(tAddress, Console.Out);
+            Console.WriteLine("XGate stand-in listening on {0}:{1}", tAddress, Port);
             Console.WriteLine(Usage);
             string tLine;
             while ((tLine = Console.ReadLine()) != null && tLine.Trim() != "quit")
