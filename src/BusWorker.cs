@@ -275,42 +275,42 @@ namespace ComposerSDK
                         break;
 
                     // The cases fall through in order scanner, 600U, 900U, Tera; if the socket
-                    // drops, continue restarts the loop, reconnects and resumes at the stored
-                    // group.
+                    // drops, continue restarts the loop, reconnects and resumes the interrupted
+                    // group at the stored device index.
                     switch (nCurExcutedRunIndex)
                     {
                         case 0:
                             RunXIOPort();   //扫描器
-                            nCurExcutedRunIndex = 1;
                             if (!fIsSocketAlive)
                                 continue;
+                            nCurExcutedRunIndex = 1;
                             if (fStoped)
                                 return;
 
                             goto case 1;
                         case 1:
                             Run600U();      //600e
-                            nCurExcutedRunIndex = 2;
                             if (!fIsSocketAlive)
                                 continue;
+                            nCurExcutedRunIndex = 2;
                             if (fStoped)
                                 return;
 
                             goto case 2;
                         case 2:
                             Run900U();      //900e
-                            nCurExcutedRunIndex = 3;
                             if (!fIsSocketAlive)
                                 continue;
+                            nCurExcutedRunIndex = 3;
                             if (fStoped)
                                 return;
 
                             goto case 3;
                         case 3:
                             RunTera(); //tera
-                            nCurExcutedRunIndex = 0;
                             if (!fIsSocketAlive)
                                 continue;
+                            nCurExcutedRunIndex = 0;
                             if (fStoped)
                                 return;
 
@@ -322,11 +322,18 @@ namespace ComposerSDK
                     Thread.Sleep(1); // 总线循环一圈延时1ms , 防止CPU占用过高
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {                
                 // Any exception escaping the poll loop stops the worker for good; it is not
-                // restarted here.
+                // restarted here, but reported as a gateway error.
                 fStoped = true;
+                NetUtil.Trace(ex.Message);
+                fBus.XGateway.OnDeviceErrorCallback(null, ex);
+            }
+            finally
+            {
+                // However the worker ends, its connection to the gateway is closed.
+                ReleaseSocket();
             }
         }
 

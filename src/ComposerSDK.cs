@@ -20,11 +20,12 @@ namespace ComposerSDK
 	public class OleXGate
 	{
 		/// <summary>
-		/// The callback pointers are raw function addresses passed as 32-bit ints, so they can only
-		/// hold addresses that fit in 32 bits. Zero means no callback. Initialize must run before
-		/// any other method, because every member uses the XGate created here.
+		/// The callback pointers are raw function addresses passed as 64-bit integers, so a 64-bit
+		/// host's addresses fit whole; a 32-bit int still converts. Zero means no callback.
+		/// Initialize must run before any other method, because every member uses the XGate
+		/// created here.
 		/// </summary>
-		public void Initialize([MarshalAs(UnmanagedType.LPWStr)] string ip, int busCount, int oleXGateErrorCallbackPointer, int oleDeviceErrorCallbackPointer, int oleScannedBarcodeCallbackPointer, int ole600UPressedCallbackPointer, int ole900UPicked1CallbackPointer, int ole900UPicked2CallbackPointer, int asyncCallback)
+		public void Initialize([MarshalAs(UnmanagedType.LPWStr)] string ip, int busCount, long oleXGateErrorCallbackPointer, long oleDeviceErrorCallbackPointer, long oleScannedBarcodeCallbackPointer, long ole600UPressedCallbackPointer, long ole900UPicked1CallbackPointer, long ole900UPicked2CallbackPointer, int asyncCallback)
 		{
 			// 350 is passed to XGate as a fixed setting that the COM caller cannot change.
 			this.xgate = new XGate(ip, busCount, 350);
@@ -534,14 +535,17 @@ namespace ComposerSDK
 		{
 			base.Invoke(socket);
 			// A clear requested through ClearButtonPressed is sent before any queued display or
-			// clear, so the button state is reset before new content is shown.
+			// clear, so the button state is reset before new content is shown. The flag is reset
+			// before the send, so a request made meanwhile stays pending; a failed send sets it
+			// again.
 			if (this.fOKButtonNeedCleared)
 			{
-				this.CMD_Clear600UButton.Invoke(socket);
 				lock (this.fLock)
 				{
 					this.fOKButtonNeedCleared = false;
 				}
+				try { this.CMD_Clear600UButton.Invoke(socket); }
+				catch { this.ClearButtonPressed(); throw; }
 			}
 			// Count is read outside the lock. This only works because Invoke is the only code that
 			// removes entries, so the list cannot shrink between this check and the read of item
@@ -563,22 +567,15 @@ namespace ComposerSDK
 				}
 			}
 			// While button collection is on, a read that reports a press is cleared on the device
-			// straight away in the same cycle, so a press is never seen twice. The flag is set and
-			// reset around the clear so other code sees the clear as pending meanwhile.
+			// straight away in the same cycle, so a press is never seen twice. A failed clear is
+			// left pending for the next cycle, and a request made meanwhile stays pending.
 			if (this.fEnableButtonCle)
 			{
 				this.CMD_Clect600UButton.Invoke(socket);
 				if (this.CMD_Clect600UButton.HasReadButtonPressed)
 				{
-					lock (this.fLock)
-					{
-						this.fOKButtonNeedCleared = true;
-					}
-					this.CMD_Clear600UButton.Invoke(socket);
-					lock (this.fLock)
-					{
-						this.fOKButtonNeedCleared = false;
-					}
+					try { this.CMD_Clear600UButton.Invoke(socket); }
+					catch { this.ClearButtonPressed(); throw; }
 				}
 			}
 		}

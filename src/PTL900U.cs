@@ -204,11 +204,13 @@ namespace ComposerSDK
             while (this.fCommands.Count > 0)
             {
                 // The send happens outside the lock; the flag is reset under the lock first so
-                // that a ClearAll made during the send can be detected.
+                // that a ClearAll made during the send can be detected. The count is checked
+                // again under the lock, since RemoveAllCommands may have emptied the queue.
                 Command.Command t;
                 bool result;
                 lock (this.fLock)
                 {
+                    if (this.fCommands.Count == 0) return;
                     t = this.fCommands[0];
                     //清除新中断标志
                     bNewClearAllSetted = false;

@@ -245,6 +245,8 @@ namespace ComposerSDK
             {
                 foreach (Bus tBus in fBuses)
                 {
+                    // A worker stopped by Close has left its bus, so a new one takes its place.
+                    if (tBus.Worker == null) new BusWorker(tBus);
                     // Only buses that already hold devices get their worker started. Because
                     // fStarted is set afterwards, a later Start call will not start the worker of
                     // a bus that was empty at the first call.

@@ -129,13 +129,15 @@ namespace ComposerSDK
             if (this.fClearScannerFlag)
             {
                 // A requested clear is sent before any read, so an old code is not reported again.
-                this.CMD_Scanner.IsRead = false;
-                this.CMD_Scanner.Invoke(socket);
-                //执行完读写，立即更新
+                // The flag is reset before the send, so a request made meanwhile stays pending; a
+                // failed send sets it again.
                 lock (this.fLock)
                 {
                     this.fClearScannerFlag = false;
                 }
+                this.CMD_Scanner.IsRead = false;
+                try { this.CMD_Scanner.Invoke(socket); }
+                catch { this.ClearScannedCode(); throw; }
             }
             //发送指令
             if (this.fEnableScanner)
@@ -146,22 +148,13 @@ namespace ComposerSDK
                 //检查读到的数据，如果有数据，则继续后续处理
                 if (this.CMD_Scanner.HasScannedCode)
                 {
-                    //此时，原来的清理操作取消
-                    lock (this.fLock)
-                    {
-                        // The flag is kept set while the clear is being sent, then reset once the
-                        // clear is done.
-                        this.fClearScannerFlag = true;
-                    }
                     //读取后读清除
                     this.CMD_Scanner.IsRead = false;
                     //发送清理操作
-                    this.CMD_Scanner.Invoke(socket);
-                    //清理完成，可以继续处理
-                    lock (this.fLock)
-                    {
-                        this.fClearScannerFlag = false;
-                    }
+                    // A failed clear is left pending for the next cycle, and a request made
+                    // meanwhile stays pending.
+                    try { this.CMD_Scanner.Invoke(socket); }
+                    catch { this.ClearScannedCode(); throw; }
                 }
             }
             

@@ -146,12 +146,14 @@ namespace ComposerSDK
             base.Invoke(socket);
 
             #region Check scanner
+            // Each flag is reset before its clear is sent, so a request made meanwhile stays
+            // pending; a failed clear sets it again for the next pass.
             if (this.fClearScannerFlag)
             {
-                CMD_Scanner.IsRead = false;
-                CMD_Scanner.Invoke(socket);
-
                 lock (fLock) { fClearScannerFlag = false; }
+                CMD_Scanner.IsRead = false;
+                try { CMD_Scanner.Invoke(socket); }
+                catch { ClearScannedCode(); throw; }
             }
 
             if (fEnableScanner)
@@ -161,14 +163,9 @@ namespace ComposerSDK
 
                 if (CMD_Scanner.HasScannedCode)
                 {
-                    // The flag stays true while the read code is cleared, then is reset so no
-                    // extra clear waits for the next pass.
-                    lock (fLock) { fClearScannerFlag = true; }
-
                     CMD_Scanner.IsRead = false;
-                    CMD_Scanner.Invoke(socket);
-
-                    lock (fLock) { fClearScannerFlag = false; }
+                    try { CMD_Scanner.Invoke(socket); }
+                    catch { ClearScannedCode(); throw; }
                 }
             }
             #endregion
@@ -176,9 +173,9 @@ namespace ComposerSDK
             #region Check OK Button
             if (this.fOKButtonNeedCleared)
             {
-                CMD_Clear600UButton.Invoke(socket);
-
                 lock (fLock) { fOKButtonNeedCleared = false; }
+                try { CMD_Clear600UButton.Invoke(socket); }
+                catch { ClearButtonPressed(); throw; }
             }
 
             if (fEnableButtonCle)
@@ -187,10 +184,8 @@ namespace ComposerSDK
 
                 if (CMD_Clect600UButton.HasReadButtonPressed)
                 {
-                    lock (fLock) { fOKButtonNeedCleared = true; }
-                    CMD_Clear600UButton.Invoke(socket);
-
-                    lock (fLock) { fOKButtonNeedCleared = false; }
+                    try { CMD_Clear600UButton.Invoke(socket); }
+                    catch { ClearButtonPressed(); throw; }
                 }
             }
             #endregion

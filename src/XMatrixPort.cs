@@ -121,23 +121,25 @@ namespace ComposerSDK
             base.Invoke(socket);
 
             #region Check OK Button
+            // Each flag is reset before its clear is sent, so a request made meanwhile stays
+            // pending; a failed clear sets it again for the next pass.
             if (this.fOKButtonNeedCleared)
             {
-                CMD_Clear600UButton.Invoke(socket);
-
                 lock (fLock) { fOKButtonNeedCleared = false; }
+                try { CMD_Clear600UButton.Invoke(socket); }
+                catch { ClearButtonPressed(); throw; }
             }
             #endregion
 
             #region Check scanner
             if (this.fClearScannerFlag)
             {
+                lock (fLock) { fClearScannerFlag = false; }
                 // The same scanner command is reused. IsRead false makes this pass a clear rather
                 // than a read.
                 CMD_Scanner.IsRead = false;
-                CMD_Scanner.Invoke(socket);
-
-                lock (fLock) { fClearScannerFlag = false; }
+                try { CMD_Scanner.Invoke(socket); }
+                catch { ClearScannedCode(); throw; }
             }
             #endregion
 
@@ -163,13 +165,8 @@ namespace ComposerSDK
 
                 if (CMD_Clect600UButton.HasReadButtonPressed)
                 {
-                    // The flag stays true while the clear is sent and is reset afterwards, so no
-                    // second clear is left pending for the next pass.
-                    lock (fLock) { fOKButtonNeedCleared = true; }
-                    CMD_Clear600UButton.Invoke(socket);
-
-                    lock (fLock) { fOKButtonNeedCleared = false; }
-                    
+                    try { CMD_Clear600UButton.Invoke(socket); }
+                    catch { ClearButtonPressed(); throw; }
                 }
             }
             #endregion
@@ -184,12 +181,9 @@ namespace ComposerSDK
                 {
                     // A code that was just read is cleared in this same pass, the same way as the
                     // button.
-                    lock (fLock) { fClearScannerFlag = true; }
-
                     CMD_Scanner.IsRead = false;
-                    CMD_Scanner.Invoke(socket);
-
-                    lock (fLock) { fClearScannerFlag = false; }
+                    try { CMD_Scanner.Invoke(socket); }
+                    catch { ClearScannedCode(); throw; }
                 }
             }
             #endregion

@@ -108,7 +108,7 @@ namespace ComposerSDK.Util
                         //在文件结尾处附加数据
                         System.IO.File.AppendAllText(path, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss "), Encoding.UTF8);
                         //在文件结尾处附加数据
-                        System.IO.File.AppendAllText(path, str, Encoding.UTF8);
+                        System.IO.File.AppendAllText(path, str + Environment.NewLine, Encoding.UTF8);
                     }
                     catch
                     {
@@ -550,10 +550,10 @@ namespace ComposerSDK.Util
             byte[] nameBytes = gb2312.GetBytes(names[0]);
             byte[] descriptionBytes = gb2312.GetBytes(descriptions[0]);
             byte direction = (byte)directions[0];
-            byte[] unitsBytes = gb2312.GetBytes(units[0]);
-            // The entry takes the SKU's bytes as it is given; the total length only adds up when
-            // units and SKU together are 6 bytes, otherwise tmp overflows or is left partly zero.
-            byte[] longSkuBytes = Encoding.ASCII.GetBytes(longSkuInfos[0]);
+            // The unit and the SKU fill fixed fields of 2 and 4 bytes, which the lengths above
+            // count on: longer text is cut, shorter text is padded with spaces.
+            byte[] unitsBytes = GetFieldBytes(gb2312, units[0], 2);
+            byte[] longSkuBytes = GetFieldBytes(Encoding.ASCII, longSkuInfos[0], 4);
 
             foreach (var nameByte in nameBytes)
             {
@@ -591,8 +591,8 @@ namespace ComposerSDK.Util
                 nameBytes = gb2312.GetBytes(names[1]);
                 descriptionBytes = gb2312.GetBytes(descriptions[1]);
                 direction = (byte)directions[1];
-                unitsBytes = gb2312.GetBytes(units[1]);
-                longSkuBytes = Encoding.ASCII.GetBytes(longSkuInfos[1]);
+                unitsBytes = GetFieldBytes(gb2312, units[1], 2);
+                longSkuBytes = GetFieldBytes(Encoding.ASCII, longSkuInfos[1], 4);
 
                 foreach (var nameByte in nameBytes)
                 {
@@ -625,6 +625,17 @@ namespace ComposerSDK.Util
         #endregion
 
         #region 其他工具类
+        /// <summary>
+        /// The text's bytes in a fixed field of width bytes: cut to width, or padded with spaces.
+        /// </summary>
+        public static byte[] GetFieldBytes(Encoding encoding, string text, int width)
+        {
+            byte[] tField = Enumerable.Repeat((byte)' ', width).ToArray();
+            byte[] tBytes = encoding.GetBytes(text);
+            Array.Copy(tBytes, tField, Math.Min(width, tBytes.Length));
+            return tField;
+        }
+
         /// <summary>
         /// 反序处理数量
         /// </summary>

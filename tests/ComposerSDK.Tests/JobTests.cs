@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net.NetworkInformation;
+using System.Runtime.InteropServices;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -101,6 +103,13 @@ namespace ComposerSDK.Tests
             fXGate.Display600U(20, 0, "go");
             Assert.True(fXGate.Start());
             Written(20, "10-00-01-00-00-00-00-02-67-6F");
+            fXGate.Close();
+            Assert.DoesNotContain(IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpConnections(),
+                c => c.RemoteEndPoint.Port == XGateStub.XGateStub.Port && c.State == TcpState.Established);
+            int tMark = fStub.GetWrites().Count;
+            fXGate.Display600U(20, 0, "again");
+            Assert.True(fXGate.Start());
+            Written(20, "10-00-01-00-00-00-00-05", tMark);
         }
 
         [Fact]
@@ -316,15 +325,22 @@ namespace ComposerSDK.Tests
         [Fact]
         public void OleXGateDisplaysOn600UAnd900U()
         {
+            int tPressed = 0;
+            Ole600UPressedCallback tCallback = (ip, address) => tPressed = address;
             OleXGate tOle = new OleXGate();
-            tOle.Initialize("127.0.0.1", 1, 0, 0, 0, 0, 0, 0, 0);
+            // The full pointer: on a 64-bit process it may not fit in 32 bits.
+            tOle.Initialize("127.0.0.1", 1, 0, 0, 0, Marshal.GetFunctionPointerForDelegate(tCallback).ToInt64(), 0, 0, 0);
             tOle.Add600U(0, 39);
             tOle.Add900U(0, 40, (int)PTL900UType.PTL900U_P24);
+            tOle.Enable600UOKCollect(39);
             tOle.StartCommunication();
             try
             {
                 tOle.Display600U(39, "ole", 0x120);
                 Written(39, "10-00-01-00-00-20-00-03-6F-6C-65");
+                fStub.Execute("press 39");
+                Assert.True(WaitUntil(() => tPressed == 39));
+                GC.KeepAlive(tCallback);
                 tOle.Display900U_Pmn(40, new[] { "01", "02", "" }, new[] { 1, 2, 0 }, 2, 0x20, 0);
                 Written(40, "10-00-00-00-00-0A-03-20-02-00-01-00-01-02-00-02");
             }
