@@ -267,12 +267,12 @@ namespace ComposerSDK
 
 		public void Display900U_Pmn_1(int address, [MarshalAs(UnmanagedType.LPWStr)] string subLocation, int toPickCount, int lightFlag, int allowF1)
 		{
-			List<string> list = new List<string>();
-			List<int> list2 = new List<int>();
-			list.Add(subLocation);
-			list2.Add(toPickCount);
+			List<string> tSubLocations = new List<string>();
+			List<int> tToPickCounts = new List<int>();
+			tSubLocations.Add(subLocation);
+			tToPickCounts.Add(toPickCount);
 			// allowF1 is normalised so that any nonzero value means true.
-			this.xgate.Display900U(address, list, list2, (byte)lightFlag, 0, (byte)((allowF1 == 0) ? 0 : 1) != 0);
+			this.xgate.Display900U(address, tSubLocations, tToPickCounts, (byte)lightFlag, 0, allowF1 != 0);
 		}
 
 		/// <summary>
@@ -281,83 +281,83 @@ namespace ComposerSDK
 		/// </summary>
 		public void Display900U_Pmn(int address, [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.LPWStr, SizeConst = 256)] string[] subLocationArray, [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.I4, SizeConst = 256)] int[] toPickCountArray, int arrayLength, int lightFlag, int allowF1)
 		{
-			List<string> list = new List<string>();
-			List<int> list2 = new List<int>();
+			List<string> tSubLocations = new List<string>();
+			List<int> tToPickCounts = new List<int>();
 			for (int i = 0; i < arrayLength; i++)
 			{
-				list.Add(subLocationArray[i]);
-				list2.Add(toPickCountArray[i]);
+				tSubLocations.Add(subLocationArray[i]);
+				tToPickCounts.Add(toPickCountArray[i]);
 			}
-			this.xgate.Display900U(address, list, list2, (byte)lightFlag, 0, (byte)((allowF1 == 0) ? 0 : 1) != 0);
+			this.xgate.Display900U(address, tSubLocations, tToPickCounts, (byte)lightFlag, 0, allowF1 != 0);
 		}
 
 		public void Display900U_S424_1(int address, [MarshalAs(UnmanagedType.LPWStr)] string batchCode, [MarshalAs(UnmanagedType.LPWStr)] string subLocation, int toPickCount, int lightFlag, int allowF1)
 		{
-			List<string> list = new List<string>();
-			List<string> list2 = new List<string>();
-			List<int> list3 = new List<int>();
-			list.Add(batchCode);
-			list2.Add(subLocation);
-			list3.Add(toPickCount);
-			this.xgate.Display900U(address, list, list2, list3, (byte)lightFlag, 0, (byte)((allowF1 == 0) ? 0 : 1) != 0);
+			List<string> tBatchCodes = new List<string>();
+			List<string> tSubLocations = new List<string>();
+			List<int> tToPickCounts = new List<int>();
+			tBatchCodes.Add(batchCode);
+			tSubLocations.Add(subLocation);
+			tToPickCounts.Add(toPickCount);
+			this.xgate.Display900U(address, tBatchCodes, tSubLocations, tToPickCounts, (byte)lightFlag, 0, allowF1 != 0);
 		}
 
 		public void Display900U_S424(int address, [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.LPWStr, SizeConst = 256)] string[] batchCodeArray, [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.LPWStr, SizeConst = 256)] string[] subLocationArray, [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.I4, SizeConst = 256)] int[] toPickCountArray, int arrayLength, int lightFlag, int allowF1)
 		{
-			List<string> list = new List<string>();
-			List<string> list2 = new List<string>();
-			List<int> list3 = new List<int>();
+			List<string> tBatchCodes = new List<string>();
+			List<string> tSubLocations = new List<string>();
+			List<int> tToPickCounts = new List<int>();
 			for (int i = 0; i < arrayLength; i++)
 			{
-				list.Add(batchCodeArray[i]);
-				list2.Add(subLocationArray[i]);
-				list3.Add(toPickCountArray[i]);
+				tBatchCodes.Add(batchCodeArray[i]);
+				tSubLocations.Add(subLocationArray[i]);
+				tToPickCounts.Add(toPickCountArray[i]);
 			}
-			this.xgate.Display900U(address, list, list2, list3, (byte)lightFlag, 0, (byte)((allowF1 == 0) ? 0 : 1) != 0);
+			this.xgate.Display900U(address, tBatchCodes, tSubLocations, tToPickCounts, (byte)lightFlag, 0, allowF1 != 0);
 		}
 
 		public void Display900U_S2_1(int address, [MarshalAs(UnmanagedType.LPWStr)] string name, [MarshalAs(UnmanagedType.LPWStr)] string description, [MarshalAs(UnmanagedType.LPWStr)] string unit, int direction, [MarshalAs(UnmanagedType.LPWStr)] string subLocation, [MarshalAs(UnmanagedType.LPWStr)] string longSubLocation, int toPickCount, int lightFlag, int allowF1, int background)
 		{
-			List<string> list = new List<string>();
-			List<string> list2 = new List<string>();
-			List<string> list3 = new List<string>();
-			List<int> list4 = new List<int>();
-			List<string> list5 = new List<string>();
-			List<string> list6 = new List<string>();
-			List<int> list7 = new List<int>();
-			list.Add(name);
-			list2.Add(description);
-			list3.Add(unit);
-			list4.Add(direction);
-			list5.Add(subLocation);
-			list6.Add(longSubLocation);
-			list7.Add(toPickCount);
+			List<string> tNames = new List<string>();
+			List<string> tDescriptions = new List<string>();
+			List<string> tUnits = new List<string>();
+			List<int> tDirections = new List<int>();
+			List<string> tSubLocations = new List<string>();
+			List<string> tLongSubLocations = new List<string>();
+			List<int> tToPickCounts = new List<int>();
+			tNames.Add(name);
+			tDescriptions.Add(description);
+			tUnits.Add(unit);
+			tDirections.Add(direction);
+			tSubLocations.Add(subLocation);
+			tLongSubLocations.Add(longSubLocation);
+			tToPickCounts.Add(toPickCount);
 			// The long sub-location list is passed last, after background, even though it is built
 			// next to the sub-location list. Keep this argument order if the XGate signature is
 			// changed.
-			this.xgate.Display900U(address, list, list2, list3, list4, list5, list7, (byte)lightFlag, 0, (byte)((allowF1 == 0) ? 0 : 1) != 0, (byte)background, list6);
+			this.xgate.Display900U(address, tNames, tDescriptions, tUnits, tDirections, tSubLocations, tToPickCounts, (byte)lightFlag, 0, allowF1 != 0, (byte)background, tLongSubLocations);
 		}
 
 		public void Display900U_S2(int address, [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.LPWStr, SizeConst = 256)] string[] nameArray, [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.LPWStr, SizeConst = 256)] string[] descriptionArray, [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.LPWStr, SizeConst = 256)] string[] unitArray, [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.I4, SizeConst = 256)] int[] directionArray, [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.LPWStr, SizeConst = 256)] string[] subLocationArray, [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.LPWStr, SizeConst = 256)] string[] longSubLocationArray, [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.I4, SizeConst = 256)] int[] toPickCountArray, int arrayLength, int lightFlag, int allowF1, int background)
 		{
-			List<string> list = new List<string>();
-			List<string> list2 = new List<string>();
-			List<string> list3 = new List<string>();
-			List<int> list4 = new List<int>();
-			List<string> list5 = new List<string>();
-			List<string> list6 = new List<string>();
-			List<int> list7 = new List<int>();
+			List<string> tNames = new List<string>();
+			List<string> tDescriptions = new List<string>();
+			List<string> tUnits = new List<string>();
+			List<int> tDirections = new List<int>();
+			List<string> tSubLocations = new List<string>();
+			List<string> tLongSubLocations = new List<string>();
+			List<int> tToPickCounts = new List<int>();
 			for (int i = 0; i < arrayLength; i++)
 			{
-				list.Add(nameArray[i]);
-				list2.Add(descriptionArray[i]);
-				list3.Add(unitArray[i]);
-				list4.Add(directionArray[i]);
-				list5.Add(subLocationArray[i]);
-				list6.Add(longSubLocationArray[i]);
-				list7.Add(toPickCountArray[i]);
+				tNames.Add(nameArray[i]);
+				tDescriptions.Add(descriptionArray[i]);
+				tUnits.Add(unitArray[i]);
+				tDirections.Add(directionArray[i]);
+				tSubLocations.Add(subLocationArray[i]);
+				tLongSubLocations.Add(longSubLocationArray[i]);
+				tToPickCounts.Add(toPickCountArray[i]);
 			}
-			this.xgate.Display900U(address, list, list2, list3, list4, list5, list7, (byte)lightFlag, 0, (byte)((allowF1 == 0) ? 0 : 1) != 0, (byte)background, list6);
+			this.xgate.Display900U(address, tNames, tDescriptions, tUnits, tDirections, tSubLocations, tToPickCounts, (byte)lightFlag, 0, allowF1 != 0, (byte)background, tLongSubLocations);
 		}
 
 		public void Display700U(int address, int lightIndex, int lightFlag) 
@@ -489,7 +489,7 @@ namespace ComposerSDK
 
 		public void DisplayInfo(int rankid, string contents, byte lightflag = 0, byte soundflag = 0)
 		{
-			PTL600UDisplayCommand cmd = new PTL600UDisplayCommand(base.Address, rankid, contents, (int)lightflag, (int)soundflag);
+			PTL600UDisplayCommand cmd = new PTL600UDisplayCommand(base.Address, rankid, contents, lightflag, soundflag);
 			lock (this.fLock)
 			{
 				this.fDisplayClearCmd.Add(cmd);
