@@ -53,13 +53,13 @@ namespace ComposerSDK.Command
             // request.
             NetUtil.ClearSocket(socket);
 
-            Int16 _SentDataLen = 0;
-            byte[] cmdSent = NetUtil.GetModbusData(fAddress, this.LockUnLockCmdData, out _SentDataLen);
+            Int16 transactionId = 0;
+            byte[] cmdSent = NetUtil.GetModbusData(fAddress, this.LockUnLockCmdData, out transactionId);
             socket.Send(cmdSent);
 
             // Blocks until the expected reply length arrives or the socket receive timeout throws;
             // the throw reaches the worker's retry handling.
-            NetUtil.Receive2End(socket, _SentDataLen); 
+            NetUtil.Receive2End(socket, transactionId); 
 
             Logger.Instance.Write(((System.Net.IPEndPoint)(socket.RemoteEndPoint)).Address + "." + fAddress, LockUnLockCmdData[4] == 0 ? "解锁" : "锁定", LogLevel.Information);
 
@@ -126,11 +126,11 @@ namespace ComposerSDK.Command
 
              }
             
-            Int16 _SentDataLen = 0;
-            byte[] cmdSent = NetUtil.GetModbusData(fAddress, this.ClearCmdData, out _SentDataLen);
+            Int16 transactionId = 0;
+            byte[] cmdSent = NetUtil.GetModbusData(fAddress, this.ClearCmdData, out transactionId);
             socket.Send(cmdSent);
 
-            NetUtil.Receive2End(socket, _SentDataLen); 
+            NetUtil.Receive2End(socket, transactionId); 
 
             Logger.Instance.Write(((System.Net.IPEndPoint)(socket.RemoteEndPoint)).Address + "." + fAddress, "清除：" + this.ClearCmdData[2], LogLevel.Information);
 
@@ -237,19 +237,17 @@ namespace ComposerSDK.Command
                 byte[] _title = gb2312.GetBytes(title);
                 byte[] _subtitle = gb2312.GetBytes(subTitle);
                 byte[] _description = gb2312.GetBytes(description);
-                byte _picture = (this.picture);
                 foreach (byte item in _title){cmdSent[current++] = item;}
                 cmdSent[current++] = 0;
                 foreach (byte item in _subtitle) { cmdSent[current++] = item; }
                 cmdSent[current++] = 0;
                 foreach (byte item in _description) { cmdSent[current++] = item; }
                 cmdSent[current++] = 0;
-                cmdSent[current++] = _picture;
+                cmdSent[current++] = this.picture;
 
             }
             else
             {
-                char[] arrayChar = new char[this.fDispContents.Length];
                 cmdSent = new byte[this.fDispContents.Length + 8]; //获取数据包长度
                 int sentIndex = 0;
                 cmdSent[sentIndex++] = 16;
@@ -264,19 +262,18 @@ namespace ComposerSDK.Command
                 // truncated, and more than 255 chars wraps the length byte.
                 cmdSent[sentIndex++] = (byte)this.fDispContents.Length;
 
-                arrayChar = this.fDispContents.ToCharArray(); //获取显示内容
                 sentIndex = 0;
                 for (; sentIndex < this.fDispContents.Length; sentIndex++)
                 {
-                    cmdSent[sentIndex + 8] = (byte)arrayChar[sentIndex];
+                    cmdSent[sentIndex + 8] = (byte)this.fDispContents[sentIndex];
                 }
             }
 
-            Int16 _SentDataLen = 0;
-            byte[] cmdRequest = NetUtil.GetModbusData(fAddress, cmdSent, out _SentDataLen);
+            Int16 transactionId = 0;
+            byte[] cmdRequest = NetUtil.GetModbusData(fAddress, cmdSent, out transactionId);
             socket.Send(cmdRequest);
 
-            NetUtil.Receive2End(socket, _SentDataLen); 
+            NetUtil.Receive2End(socket, transactionId); 
 
             // Only one of the content or the title is set, depending on the constructor, so the
             // other appends as empty.
@@ -317,11 +314,11 @@ namespace ComposerSDK.Command
         {
             NetUtil.ClearSocket(socket);
 
-            Int16 _SentDataLen = 0;
-            byte[] cmdSent = NetUtil.GetModbusData(fAddress, this.ClearCmdData, out _SentDataLen);
+            Int16 transactionId = 0;
+            byte[] cmdSent = NetUtil.GetModbusData(fAddress, this.ClearCmdData, out transactionId);
             socket.Send(cmdSent);
 
-            NetUtil.Receive2End(socket, _SentDataLen);
+            NetUtil.Receive2End(socket, transactionId);
 
             Logger.Instance.Write(((System.Net.IPEndPoint)(socket.RemoteEndPoint)).Address + "." + fAddress, "清除", LogLevel.Information);
 
@@ -358,11 +355,11 @@ namespace ComposerSDK.Command
         {
             NetUtil.ClearSocket(socket);
 
-            Int16 _SentDataLen = 0;
-            byte[] cmdSent = NetUtil.GetModbusData(fAddress, this.ClearCmdData, out _SentDataLen);
+            Int16 transactionId = 0;
+            byte[] cmdSent = NetUtil.GetModbusData(fAddress, this.ClearCmdData, out transactionId);
             socket.Send(cmdSent);
 
-            NetUtil.Receive2End(socket, _SentDataLen);
+            NetUtil.Receive2End(socket, transactionId);
 
             Logger.Instance.Write(((System.Net.IPEndPoint)(socket.RemoteEndPoint)).Address + "." + fAddress, "清除", LogLevel.Information);
 
@@ -408,11 +405,11 @@ namespace ComposerSDK.Command
         {
             NetUtil.ClearSocket(socket);
 
-            Int16 _SentDataLen = 0;
-            byte[] cmdSent = NetUtil.GetModbusData(fAddress, this.DisplayCmdData, out _SentDataLen);
+            Int16 transactionId = 0;
+            byte[] cmdSent = NetUtil.GetModbusData(fAddress, this.DisplayCmdData, out transactionId);
             socket.Send(cmdSent);
 
-            NetUtil.Receive2End(socket, _SentDataLen);
+            NetUtil.Receive2End(socket, transactionId);
 
             Logger.Instance.Write(((System.Net.IPEndPoint)(socket.RemoteEndPoint)).Address + "." + fAddress, "显示", LogLevel.Information);
 
@@ -460,15 +457,13 @@ namespace ComposerSDK.Command
 															0x00,  // light the whole row of lights
 															fLightFlag  //Light Switch
 															};
-            Byte[] cmdSent = null;
-
-            Int16 _SentDataLen = 0;
-            cmdSent = NetUtil.GetModbusData(fAddress, LightHouseCmdData, out _SentDataLen);
+            Int16 transactionId = 0;
+            Byte[] cmdSent = NetUtil.GetModbusData(fAddress, LightHouseCmdData, out transactionId);
             socket.Send(cmdSent);
 
             // No NetUtil.Sleep follows, unlike the other commands, so the next command can go out
             // immediately.
-            NetUtil.Receive2End(socket, _SentDataLen);          
+            NetUtil.Receive2End(socket, transactionId);          
 
             Logger.Instance.Write(((System.Net.IPEndPoint)(socket.RemoteEndPoint)).Address + "." + fAddress, this.fLightFlag == 0 ? "熄灭" : "点亮", LogLevel.Information);
 
@@ -509,7 +504,7 @@ namespace ComposerSDK.Command
             NetUtil.ClearSocket(socket);
 
             byte[] cmdSent;
-            Int16 _SentDataLen;
+            Int16 transactionId;
 
             if (fIsRead)
             {
@@ -522,19 +517,19 @@ namespace ComposerSDK.Command
                                                      0x00,
                                                      0x00 };
 
-                cmdSent = NetUtil.GetModbusData(Convert.ToByte(fAddress), cmdRequestCode, out _SentDataLen);
+                cmdSent = NetUtil.GetModbusData(Convert.ToByte(fAddress), cmdRequestCode, out transactionId);
                 socket.Send(cmdSent, SocketFlags.None);
-                cmdSent = NetUtil.Receive2End(socket, _SentDataLen);              
+                byte[] recvBuffer = NetUtil.Receive2End(socket, transactionId);              
                 
                 // The third reply byte is the code length. The code is decoded only if the reply
                 // holds that many bytes after the 3-byte header; otherwise it stays empty and
                 // nothing is reported.
-                int ReadscannedLen = cmdSent[2];
+                int ReadscannedLen = recvBuffer[2];
                 string scannedCode = string.Empty;
-                if ((cmdSent.Length - 3) >= ReadscannedLen)
+                if ((recvBuffer.Length - 3) >= ReadscannedLen)
                 {
                     // Whitespace is trimmed, so a code of only spaces counts as no scan.
-                    scannedCode = System.Text.Encoding.ASCII.GetString(cmdSent, 3, ReadscannedLen).Trim();
+                    scannedCode = System.Text.Encoding.ASCII.GetString(recvBuffer, 3, ReadscannedLen).Trim();
                 }
                 if (scannedCode.Length > 0)
                 {
@@ -555,10 +550,10 @@ namespace ComposerSDK.Command
                                                      0x00,
                                                      0x00 };
 
-                cmdSent = NetUtil.GetModbusData(Convert.ToByte(fAddress), cmdClear, out _SentDataLen);
+                cmdSent = NetUtil.GetModbusData(Convert.ToByte(fAddress), cmdClear, out transactionId);
 
                 socket.Send(cmdSent, SocketFlags.None);
-                cmdSent = NetUtil.Receive2End(socket, _SentDataLen);               
+                NetUtil.Receive2End(socket, transactionId);               
                 
 
                 Logger.Instance.Write(((System.Net.IPEndPoint)(socket.RemoteEndPoint)).Address + "." + fAddress, "清空条码缓存", LogLevel.Information);

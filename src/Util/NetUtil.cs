@@ -75,7 +75,7 @@ namespace ComposerSDK.Util
                 data.AddRange(cmd);
                 //计算CRC和
                 ushort CRCValue = ComposerSDK.Util.CRC.GetKey(data.ToArray());
-                byte[] CRCbyte = BitConverter.GetBytes(CRCValue); ;
+                byte[] CRCbyte = BitConverter.GetBytes(CRCValue);
                 data.AddRange(CRCbyte);
                 return data.ToArray();
             }
@@ -84,11 +84,11 @@ namespace ComposerSDK.Util
                 //使用Ethernet，此时若往0地址广播数据，需要Trace记录
                 List<byte> data = new List<byte>(255);
                 //transactionID
-                data.AddRange(RGetBytes((short)transactionID));
+                data.AddRange(GetReversedBytes(transactionID));
                 //协议标识
                 data.AddRange(new byte[2]);
                 //length
-                data.AddRange(RGetBytes((short)(cmd.Length + 1)));
+                data.AddRange(GetReversedBytes((short)(cmd.Length + 1)));
                 //address
                 data.Add(((byte)address));
                 //cmd
@@ -179,7 +179,7 @@ namespace ComposerSDK.Util
                 // throws FormatException.
                 tmp[10 + 3 * i] = (byte)Convert.ToInt32(contents[i], 16);
                 // Quantity goes out big-endian; e.g. 300 gives 0x01, 0x2C.
-                byte[] Temp = RGetBytes(quantities[i]);   //反序处理数量
+                byte[] Temp = GetReversedBytes(quantities[i]);   //反序处理数量
                 tmp[11 + 3 * i] = Temp[0];
                 tmp[12 + 3 * i] = Temp[1];
             }
@@ -235,7 +235,7 @@ namespace ComposerSDK.Util
             for (int i = 0; i < number; i++)
             {
                 tmp[10 + 3 * i] = (byte)Convert.ToInt32(contents[i], 16);
-                byte[] Temp = RGetBytes(quantities[i]);   //反序处理数量
+                byte[] Temp = GetReversedBytes(quantities[i]);   //反序处理数量
                 tmp[11 + 3 * i] = Temp[0];
                 tmp[12 + 3 * i] = Temp[1];
             }
@@ -330,7 +330,7 @@ namespace ComposerSDK.Util
             //lighted area
             tmp[k] = (byte)Convert.ToInt32(contents[0], 16);
             //Quantity
-            byte[] Temp = RGetBytes(quantities[0]);   //反序处理数量
+            byte[] Temp = GetReversedBytes(quantities[0]);   //反序处理数量
             tmp[k + 1] = Temp[0];
             tmp[k + 2] = Temp[1];
             if (number == 1)
@@ -350,7 +350,7 @@ namespace ComposerSDK.Util
                 //lighted area
                 tmp[k] = (byte)Convert.ToInt32(contents[1], 16);
                 //Quantity
-                byte[] Temp1 = RGetBytes(quantities[1]);   //反序处理数量
+                byte[] Temp1 = GetReversedBytes(quantities[1]);   //反序处理数量
                 tmp[k + 1] = Temp1[0];
                 tmp[k + 2] = Temp1[1];
                 return tmp;
@@ -441,7 +441,7 @@ namespace ComposerSDK.Util
             //lighted area
             tmp[k] = (byte)Convert.ToInt32(contents[0], 16);
             //Quantity
-            byte[] Temp = RGetBytes(quantities[0]);   //反序处理数量
+            byte[] Temp = GetReversedBytes(quantities[0]);   //反序处理数量
             tmp[k + 1] = Temp[0];
             tmp[k + 2] = Temp[1];
             if (number == 1)
@@ -461,7 +461,7 @@ namespace ComposerSDK.Util
                 //lighted area
                 tmp[k] = (byte)Convert.ToInt32(contents[1], 16);
                 //Quantity
-                byte[] Temp1 = RGetBytes(quantities[1]);   //反序处理数量
+                byte[] Temp1 = GetReversedBytes(quantities[1]);   //反序处理数量
                 tmp[k + 1] = Temp1[0];
                 tmp[k + 2] = Temp1[1];
                 return tmp;
@@ -577,7 +577,7 @@ namespace ComposerSDK.Util
             //lighted area
             tmp[k++] = (byte)Convert.ToInt32(contents[0], 16);
             //Quantity
-            byte[] Temp = RGetBytes(quantities[0]);
+            byte[] Temp = GetReversedBytes(quantities[0]);
             tmp[k++] = Temp[0];
             tmp[k++] = Temp[1];
 
@@ -616,7 +616,7 @@ namespace ComposerSDK.Util
                 //lighted area
                 tmp[k++] = (byte)Convert.ToInt32(contents[1], 16);
                 //Quantity
-                byte[] Temp1 = RGetBytes(quantities[1]);
+                byte[] Temp1 = GetReversedBytes(quantities[1]);
                 tmp[k++] = Temp1[0];
                 tmp[k++] = Temp1[1];
                 return tmp;
@@ -641,7 +641,7 @@ namespace ComposerSDK.Util
         /// </summary>
         /// <param name="value"></param>
         /// <returns></returns>
-        public static byte[] RGetBytes(ushort value)
+        public static byte[] GetReversedBytes(ushort value)
         {
             // Reverses the BitConverter output, so it gives big-endian on little-endian hosts;
             // e.g. 0x1234 gives 0x12, 0x34.
@@ -655,7 +655,7 @@ namespace ComposerSDK.Util
         /// </summary>
         /// <param name="value"></param>
         /// <returns></returns>
-        public static byte[] RGetBytes(short value)
+        public static byte[] GetReversedBytes(short value)
         {
             byte[] Bytes = BitConverter.GetBytes(value);
             Array.Reverse(Bytes);
@@ -700,12 +700,11 @@ namespace ComposerSDK.Util
         /// <returns></returns>
         public static byte[] Receive2End(Socket socket, short sendTransationID)
         {
-            byte[] result = null;
             //从socket中读取6个字节
-            result = ReceiveData(socket, 6);
+            byte[] result = ReceiveData(socket, 6);
             //分解返回数据到List中
             byte[] idByte = new byte[] { result[1], result[0] };
-            short returnTransationID = (short)BitConverter.ToInt16(idByte, 0);
+            short returnTransationID = BitConverter.ToInt16(idByte, 0);
             //判断接收TransationID和发送TransationID是否一致
             if (returnTransationID != sendTransationID)
             {
@@ -715,7 +714,7 @@ namespace ComposerSDK.Util
             // big-endian.
             int length = result[4] << 8 | result[5];
             //从socket中读取data剩余的结尾数据
-            result = (ReceiveData(socket, length));
+            result = ReceiveData(socket, length);
 
             return result;
         }
