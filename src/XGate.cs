@@ -101,11 +101,9 @@ namespace ComposerSDK
         #region 对灯光控制的操作。
         public static byte AssOutGetLightFlag(LightSel tLightSel, LightOnOffTimer tLightOnOffTimer, LightOnOffRatio tLightOnOffRatio)
         {
-            byte tTotalFlag = 0;
             // The three selections are merged with a bitwise OR. The result can only be separated
             // again if their enum values use different bits.
-            tTotalFlag = (byte)((byte)tLightSel | (byte)tLightOnOffTimer | (byte)tLightOnOffRatio);
-            return tTotalFlag;
+            return (byte)((byte)tLightSel | (byte)tLightOnOffTimer | (byte)tLightOnOffRatio);
         }
         #endregion
 
@@ -122,12 +120,12 @@ namespace ComposerSDK
             if (PickedInforCallback != null)
             {
                 //仅记录日志！
-                string[] strBarcodes = new string[pickedQuantities.Length];
+                string[] strQuantities = new string[pickedQuantities.Length];
                 // Quantities are turned into strings only for the log line. The arrays passed to
                 // handlers are the same ones received.
                 for (int i = 0; i < pickedQuantities.Length; i++)
-                    strBarcodes[i] = pickedQuantities[i].ToString();
-                Logger.Instance.Write(IPAddress + "." + PTLDevice.Address, "引发 PickedInforCallback 事件：行列码：" + string.Join(",", contents) + "，数量：" + string.Join(",", strBarcodes), LogLevel.Information);
+                    strQuantities[i] = pickedQuantities[i].ToString();
+                Logger.Instance.Write(IPAddress + "." + PTLDevice.Address, "引发 PickedInforCallback 事件：行列码：" + string.Join(",", contents) + "，数量：" + string.Join(",", strQuantities), LogLevel.Information);
 
                 //执行
                 try
@@ -310,17 +308,17 @@ namespace ComposerSDK
                     // For this type, entry-point value 4 or 5 picks a board type instead of the
                     // requested subtype. Any other value uses tDevTypeSub.
                     case PTLDevType.PTL600U: // 内置入口板是 4（矩阵），5（XMXP1O5）
-                        if (entryPointDevType == 4)
+                        if (entryPointDevType == (int)DevType.PTLXMatrixPort)
                             AddXMatrixPort(address, busIndex);
-                        else if (entryPointDevType == 5)
+                        else if (entryPointDevType == (int)DevType.PTLXMXP1O5)
                             AddXMXP1O5(address, busIndex);
                         else
                             Add600U(address, busIndex, (PTL600UType)tDevTypeSub);
                         break;
                     case PTLDevType.PTL700U:  // 内置入口板是 4（矩阵），5（XMXP1O5）
-                        if (entryPointDevType == 4)
+                        if (entryPointDevType == (int)DevType.PTLXMatrixPort)
                             AddXMatrixPort(address, busIndex);
-                        else if (entryPointDevType == 5)
+                        else if (entryPointDevType == (int)DevType.PTLXMXP1O5)
                             AddXMXP1O5(address, busIndex);
                         else
                             AddXIOPort(address, busIndex, (PTLXIOPortType)tDevTypeSub);
@@ -332,9 +330,9 @@ namespace ComposerSDK
                         Add900U(address, busIndex, (PTL900UType)tDevTypeSub);
                         break;
                     case PTLDevType.PTLScanner:  // 内置入口板是 4（矩阵），5（XMXP1O5）
-                        if (entryPointDevType == 4)
+                        if (entryPointDevType == (int)DevType.PTLXMatrixPort)
                             AddXMatrixPort(address, busIndex);
-                        else if (entryPointDevType == 5)
+                        else if (entryPointDevType == (int)DevType.PTLXMXP1O5)
                             AddXMXP1O5(address, busIndex);
                         else
                             AddXIOPort(address, busIndex, (PTLXIOPortType)tDevTypeSub);
@@ -731,21 +729,21 @@ namespace ComposerSDK
                 Logger.Instance.Write(IPAddress + "." + tDevice.Address, "调用 Display600U：" + contents, LogLevel.Information);
 
                 PTL600U tAssInDevice = tDevice as PTL600U;
-                XMatrixPort tAssInDevice2 = tDevice as XMatrixPort;
-                XMXP1O5 tAssInDevice3 = tDevice as XMXP1O5;
+                XMatrixPort tXMatrixPort = tDevice as XMatrixPort;
+                XMXP1O5 tXMXP1O5 = tDevice as XMXP1O5;
                 if (tAssInDevice != null)
                 {
                     tAssInDevice.DisplayInfo(rankIndex, contents, lightflag, soundflag);
                     return true;
                 }//显示
-                else if (tAssInDevice2 != null)
+                else if (tXMatrixPort != null)
                 {
-                    tAssInDevice2.DisplayInfo(rankIndex, contents, lightflag, soundflag);
+                    tXMatrixPort.DisplayInfo(rankIndex, contents, lightflag, soundflag);
                     return true;
                 }//显示
-                else if (tAssInDevice3 != null)
+                else if (tXMXP1O5 != null)
                 {
-                    tAssInDevice3.DisplayInfo(rankIndex, contents, lightflag, soundflag);
+                    tXMXP1O5.DisplayInfo(rankIndex, contents, lightflag, soundflag);
                     return true;
                 }//显示
                 else
@@ -884,21 +882,21 @@ namespace ComposerSDK
                 Logger.Instance.Write(IPAddress + "." + tDevice.Address, "调用 Clear600U", LogLevel.Information);
 
                 PTL600U tAssInDevice = tDevice as PTL600U;
-                XMatrixPort tAssInDevice2 = tDevice as XMatrixPort;
-                XMXP1O5 tAssInDevice3 = tDevice as XMXP1O5;
+                XMatrixPort tXMatrixPort = tDevice as XMatrixPort;
+                XMXP1O5 tXMXP1O5 = tDevice as XMXP1O5;
                 if (tAssInDevice != null)
                 {
                     tAssInDevice.ClearInfo(rankIndex);
                     return true;
                 }
-                else if (tAssInDevice2 != null)
+                else if (tXMatrixPort != null)
                 {
-                    tAssInDevice2.ClearInfo(rankIndex);
+                    tXMatrixPort.ClearInfo(rankIndex);
                     return true;
                 }
-                else if (tAssInDevice3 != null)
+                else if (tXMXP1O5 != null)
                 {
-                    tAssInDevice3.ClearInfo(rankIndex);
+                    tXMXP1O5.ClearInfo(rankIndex);
                     return true;
                 }
                 else
@@ -934,18 +932,18 @@ namespace ComposerSDK
                 Logger.Instance.Write(IPAddress + "." + tDevice.Address, "调用 Display700U：灯索引：" + lightIndex, LogLevel.Information);
 
                 XIOPort tAssInDevice = tDevice as XIOPort;
-                XMXP1O5 tAssInDevice2 = tDevice as XMXP1O5;
+                XMXP1O5 tXMXP1O5 = tDevice as XMXP1O5;
                 if (tAssInDevice != null)
                 {
                     tAssInDevice.DisplayLightTower(lightIndex, 1);
                     return true;
                 }//显示
-                else if (tAssInDevice2 != null)
+                else if (tXMXP1O5 != null)
                 {
                     // The XMXP1O5 path always sets bit 5 (1 << 5 = 0x20) in the flags byte. The
                     // plain XIOPort path passes the value 1 instead.
                     byte tempFlags = 1 << 5;
-                    tAssInDevice2.DisplayLightTower(lightIndex, tempFlags);
+                    tXMXP1O5.DisplayLightTower(lightIndex, tempFlags);
                     return true;
                 }
                 else
@@ -980,19 +978,19 @@ namespace ComposerSDK
                 Logger.Instance.Write(IPAddress + "." + tDevice.Address, "调用 Display700U：灯索引：" + lightIndex + "，亮灭：" + lightflag, LogLevel.Information);
 
                 XIOPort tAssInDevice = tDevice as XIOPort;
-                XMXP1O5 tAssInDevice2 = tDevice as XMXP1O5;
+                XMXP1O5 tXMXP1O5 = tDevice as XMXP1O5;
                 if (tAssInDevice != null)
                 {
                     tAssInDevice.DisplayLightTower(lightIndex, 1);
                     return true;
                 }//显示
-                else if (tAssInDevice2 != null)
+                else if (tXMXP1O5 != null)
                 {
                     byte tempFlags = 1 << 5;
                     // The caller's flag is ORed onto bit 5. For example, lightflag 0x01 gives
                     // 0x21. A caller value that already has bit 5 set leaves it set.
                     tempFlags |= lightflag;
-                    tAssInDevice2.DisplayLightTower(lightIndex, tempFlags);
+                    tXMXP1O5.DisplayLightTower(lightIndex, tempFlags);
                     return true;
                 }
                 else
@@ -1026,17 +1024,17 @@ namespace ComposerSDK
                 Logger.Instance.Write(IPAddress + "." + tDevice.Address, "调用 Clear700U：灯索引：" + lightIndex, LogLevel.Information);
 
                 XIOPort tAssInDevice = tDevice as XIOPort;
-                XMXP1O5 tAssInDevice2 = tDevice as XMXP1O5;
+                XMXP1O5 tXMXP1O5 = tDevice as XMXP1O5;
                 if (tAssInDevice != null)
                 {
                     tAssInDevice.DisplayLightTower(lightIndex, 0);
                     return true;
                 }
-                else if (tAssInDevice2 != null)
+                else if (tXMXP1O5 != null)
                 {
                     // Clearing sends flags 0 to both port types, so bit 5 is not set when turning
                     // a light off.
-                    tAssInDevice2.DisplayLightTower(lightIndex, 0);
+                    tXMXP1O5.DisplayLightTower(lightIndex, 0);
                     return true;
                 }
                 else
@@ -1097,11 +1095,11 @@ namespace ComposerSDK
                 PTL900U tAssInDevice = tDevice as PTL900U;
                 if (tAssInDevice != null)
                 {
-                    string[] strBarcodes = new string[quantities.Count];
+                    string[] strQuantities = new string[quantities.Count];
                     for (int i = 0; i < quantities.Count; i++)
-                        strBarcodes[i] = quantities[i].ToString();
+                        strQuantities[i] = quantities[i].ToString();
                     //仅记录日志！
-                    Logger.Instance.Write(IPAddress + "." + tDevice.Address, "调用 Display900U：行列码：" + string.Join(",", skuinfo.ToArray()) + "，数量：" + string.Join(",", strBarcodes), LogLevel.Information);
+                    Logger.Instance.Write(IPAddress + "." + tDevice.Address, "调用 Display900U：行列码：" + string.Join(",", skuinfo.ToArray()) + "，数量：" + string.Join(",", strQuantities), LogLevel.Information);
 
                     for (int i = 0; i < skuinfo.Count; i++)
                     {
@@ -1145,18 +1143,18 @@ namespace ComposerSDK
                         // The S2 overload takes name, description, unit and direction lists. Blank
                         // entries and direction 0 are supplied per position so that every list
                         // matches the quantity count.
-                        List<string> temp1 = new List<string>();
-                        List<string> temp2 = new List<string>();
-                        List<string> temp3 = new List<string>();
-                        List<int> temp4 = new List<int>();
+                        List<string> tNames = new List<string>();
+                        List<string> tDescriptions = new List<string>();
+                        List<string> tUnits = new List<string>();
+                        List<int> tDirections = new List<int>();
                         for (int i = 0; i < skuinfo.Count; i++)
                         {
-                            temp1.Add(string.Empty);
-                            temp2.Add(string.Empty);
-                            temp3.Add(string.Empty);
-                            temp4.Add(0);
+                            tNames.Add(string.Empty);
+                            tDescriptions.Add(string.Empty);
+                            tUnits.Add(string.Empty);
+                            tDirections.Add(0);
                         }
-                        tAssInDevice.Display(temp1, temp2, temp3, temp4, skuinfo, quantities, lightflag, soundflag, allowF1, 0, null);//显示
+                        tAssInDevice.Display(tNames, tDescriptions, tUnits, tDirections, skuinfo, quantities, lightflag, soundflag, allowF1, 0, null);//显示
                     }
                     else
                     {
@@ -1201,11 +1199,11 @@ namespace ComposerSDK
                 PTL900U tAssInDevice = tDevice as PTL900U;
                 if (tAssInDevice != null)
                 {
-                    string[] strBarcodes = new string[quantities.Count];
+                    string[] strQuantities = new string[quantities.Count];
                     for (int i = 0; i < quantities.Count; i++)
-                        strBarcodes[i] = quantities[i].ToString();
+                        strQuantities[i] = quantities[i].ToString();
                     //仅记录日志！
-                    Logger.Instance.Write(IPAddress + "." + tDevice.Address, "调用 Display900U：行列码：" + string.Join(",", skuinfo.ToArray()) + "，数量：" + string.Join(",", strBarcodes), LogLevel.Information);
+                    Logger.Instance.Write(IPAddress + "." + tDevice.Address, "调用 Display900U：行列码：" + string.Join(",", skuinfo.ToArray()) + "，数量：" + string.Join(",", strQuantities), LogLevel.Information);
 
                     for (int i = 0; i < srcodeinfo.Count; i++)
                     {
@@ -1237,19 +1235,19 @@ namespace ComposerSDK
                         tAssInDevice.Display(srcodeinfo, skuinfo, quantities, lightflag, soundflag, allowF1);//显示
                     else if (tAssInDevice.Device900UType == PTL900UType.PTL900U_S2)
                     {
-                        List<string> temp1 = new List<string>();
-                        List<string> temp2 = new List<string>();
-                        List<string> temp3 = new List<string>();
-                        List<int> temp4 = new List<int>();
+                        List<string> tNames = new List<string>();
+                        List<string> tDescriptions = new List<string>();
+                        List<string> tUnits = new List<string>();
+                        List<int> tDirections = new List<int>();
                         for (int i = 0; i < skuinfo.Count; i++)
                         {
                             // The serial text is passed in the name position for the S2 model.
-                            temp1.Add(srcodeinfo[i]);
-                            temp2.Add(string.Empty);
-                            temp3.Add(string.Empty);
-                            temp4.Add(0);
+                            tNames.Add(srcodeinfo[i]);
+                            tDescriptions.Add(string.Empty);
+                            tUnits.Add(string.Empty);
+                            tDirections.Add(0);
                         }
-                        tAssInDevice.Display(temp1, temp2, temp3, temp4, skuinfo, quantities, lightflag, soundflag, allowF1, 0, null);//显示
+                        tAssInDevice.Display(tNames, tDescriptions, tUnits, tDirections, skuinfo, quantities, lightflag, soundflag, allowF1, 0, null);//显示
                     }
                     else
                     {
@@ -1311,11 +1309,11 @@ namespace ComposerSDK
                 PTL900U tAssInDevice = tDevice as PTL900U;
                 if (tAssInDevice != null)
                 {
-                    string[] strBarcodes = new string[quantities.Count];
+                    string[] strQuantities = new string[quantities.Count];
                     for (int i = 0; i < quantities.Count; i++)
-                        strBarcodes[i] = quantities[i].ToString();
+                        strQuantities[i] = quantities[i].ToString();
                     //仅记录日志！
-                    Logger.Instance.Write(IPAddress + "." + tDevice.Address, "调用 Display900U：行列码：" + string.Join(",", skuInfo.ToArray()) + "，数量：" + string.Join(",", strBarcodes), LogLevel.Information);
+                    Logger.Instance.Write(IPAddress + "." + tDevice.Address, "调用 Display900U：行列码：" + string.Join(",", skuInfo.ToArray()) + "，数量：" + string.Join(",", strQuantities), LogLevel.Information);
 
                     for (int i = 0; i < nameInfo.Count; i++)
                     {
@@ -1453,12 +1451,12 @@ namespace ComposerSDK
                     // units, directions and long codes are sanitised above but not sent here.
                     if (tAssInDevice.Device900UType == PTL900UType.PTL900U_S424)
                     {
-                        List<string> temp1 = new List<string>();
+                        List<string> tSerialCodes = new List<string>();
                         for (int i = 0; i < skuInfo.Count; i++)
                         {
-                            temp1.Add(string.Empty);
+                            tSerialCodes.Add(string.Empty);
                         }
-                        tAssInDevice.Display(temp1, skuInfo, quantities, lightFlag, soundFlag, allowF1);//显示
+                        tAssInDevice.Display(tSerialCodes, skuInfo, quantities, lightFlag, soundFlag, allowF1);//显示
                     }
                     else if (tAssInDevice.Device900UType == PTL900UType.PTL900U_S2)
                         tAssInDevice.Display(nameInfo, descriptionInfo, unitInfo, directionInfo, skuInfo, quantities, lightFlag, soundFlag, allowF1, background, longSkuInfo);//显示
@@ -1573,8 +1571,8 @@ namespace ComposerSDK
                 Logger.Instance.Write(IPAddress + "." + tDevice.Address, "调用 EnableScanner", LogLevel.Information);
 
                 XIOPort tAssInDevice = tDevice as XIOPort;
-                XMatrixPort tAssInDevice2 = tDevice as XMatrixPort;
-                XMXP1O5 tAssInDevice3 = tDevice as XMXP1O5;
+                XMatrixPort tXMatrixPort = tDevice as XMatrixPort;
+                XMXP1O5 tXMXP1O5 = tDevice as XMXP1O5;
                 if (tAssInDevice != null)
                 {
                     // The stored scan code is cleared before scanning is enabled, so enabling
@@ -1583,16 +1581,16 @@ namespace ComposerSDK
                     tAssInDevice.EnableScanner = true;
                     return true;
                 }
-                else if (tAssInDevice2 != null)
+                else if (tXMatrixPort != null)
                 {
-                    tAssInDevice2.ClearScannedCode();
-                    tAssInDevice2.EnableScanner = true;
+                    tXMatrixPort.ClearScannedCode();
+                    tXMatrixPort.EnableScanner = true;
                     return true;
                 }
-                else if (tAssInDevice3 != null)
+                else if (tXMXP1O5 != null)
                 {
-                    tAssInDevice3.ClearScannedCode();
-                    tAssInDevice3.EnableScanner = true;
+                    tXMXP1O5.ClearScannedCode();
+                    tXMXP1O5.EnableScanner = true;
                     return true;
                 }
                 else
@@ -1614,22 +1612,22 @@ namespace ComposerSDK
                 Logger.Instance.Write(IPAddress + "." + tDevice.Address, "调用 DesableScanner", LogLevel.Information);
 
                 XIOPort tAssInDevice = tDevice as XIOPort;
-                XMatrixPort tAssInDevice2 = tDevice as XMatrixPort;
-                XMXP1O5 tAssInDevice3 = tDevice as XMXP1O5;
+                XMatrixPort tXMatrixPort = tDevice as XMatrixPort;
+                XMXP1O5 tXMXP1O5 = tDevice as XMXP1O5;
                 if (tAssInDevice != null)
                 {
                     // Disabling leaves any stored scan code in place. Only enabling clears it.
                     tAssInDevice.EnableScanner = false;
                     return true;
                 }
-                else if (tAssInDevice2 != null)
+                else if (tXMatrixPort != null)
                 {
-                    tAssInDevice2.EnableScanner = false;
+                    tXMatrixPort.EnableScanner = false;
                     return true;
                 }
-                else if (tAssInDevice3 != null)
+                else if (tXMXP1O5 != null)
                 {
-                    tAssInDevice3.EnableScanner = false;
+                    tXMXP1O5.EnableScanner = false;
                     return true;
                 }
                 else
@@ -1651,8 +1649,8 @@ namespace ComposerSDK
                 Logger.Instance.Write(IPAddress + "." + tDevice.Address, "调用 EnableOKColector", LogLevel.Information);
 
                 PTL600U tAssInDevice = tDevice as PTL600U;
-                XMatrixPort tAssInDevice2 = tDevice as XMatrixPort;
-                XMXP1O5 tAssInDevice3 = tDevice as XMXP1O5;
+                XMatrixPort tXMatrixPort = tDevice as XMatrixPort;
+                XMXP1O5 tXMXP1O5 = tDevice as XMXP1O5;
                 if (tAssInDevice != null)
                 {
                     // The stored button press is cleared before button collection is enabled.
@@ -1660,16 +1658,16 @@ namespace ComposerSDK
                     tAssInDevice.EnableButtonCle = true;
                     return true;
                 }
-                else if (tAssInDevice2 != null)
+                else if (tXMatrixPort != null)
                 {
-                    tAssInDevice2.ClearButtonPressed();
-                    tAssInDevice2.EnableButtonCle = true;
+                    tXMatrixPort.ClearButtonPressed();
+                    tXMatrixPort.EnableButtonCle = true;
                     return true;
                 }
-                else if (tAssInDevice3 != null)
+                else if (tXMXP1O5 != null)
                 {
-                    tAssInDevice3.ClearButtonPressed();
-                    tAssInDevice3.EnableButtonCle = true;
+                    tXMXP1O5.ClearButtonPressed();
+                    tXMXP1O5.EnableButtonCle = true;
                     return true;
                 }
                 else
@@ -1691,21 +1689,21 @@ namespace ComposerSDK
                 Logger.Instance.Write(IPAddress + "." + tDevice.Address, "调用 DesableOKColector", LogLevel.Information);
 
                 PTL600U tAssInDevice = tDevice as PTL600U;
-                XMatrixPort tAssInDevice2 = tDevice as XMatrixPort;
-                XMXP1O5 tAssInDevice3 = tDevice as XMXP1O5;
+                XMatrixPort tXMatrixPort = tDevice as XMatrixPort;
+                XMXP1O5 tXMXP1O5 = tDevice as XMXP1O5;
                 if (tAssInDevice != null)
                 {
                     tAssInDevice.EnableButtonCle = false;
                     return true;
                 }
-                else if (tAssInDevice2 != null)
+                else if (tXMatrixPort != null)
                 {
-                    tAssInDevice2.EnableButtonCle = false;
+                    tXMatrixPort.EnableButtonCle = false;
                     return true;
                 }
-                else if (tAssInDevice3 != null)
+                else if (tXMXP1O5 != null)
                 {
-                    tAssInDevice3.EnableButtonCle = false;
+                    tXMXP1O5.EnableButtonCle = false;
                     return true;
                 }
                 else
