@@ -114,8 +114,7 @@ namespace ComposerSDK
                     else
                     {
                         NetUtil.Trace("Bus Connect Error!");
-                        var exception = new Exception("IP地址为 " + fBus.XGateway.IPAddress + " 的控制器上的 " + fBus.Name + " 网络连接超时");
-                        throw exception;
+                        throw new Exception("IP地址为 " + fBus.XGateway.IPAddress + " 的控制器上的 " + fBus.Name + " 网络连接超时");
                     }                                   
                 }
             }
@@ -231,9 +230,9 @@ namespace ComposerSDK
         /// </summary>
         internal void Start()
         {
-            Thread TestThread = new Thread(Run);
-            TestThread.Name = "BusWorkder thread " + fBus.Name;
-            TestThread.Start();
+            Thread tThread = new Thread(Run);
+            tThread.Name = "BusWorkder thread " + fBus.Name;
+            tThread.Start();
             NetUtil.Trace("BusWorkder" + fBus.Name + " Start");
         }
 
@@ -522,8 +521,6 @@ namespace ComposerSDK
         {
             if (!fIsSocketAlive)
                 return;
-            // Counts 900U devices visited; the value is not read afterwards.
-            int i = 0;
 
             int nBeginIndex = nCurExcutedDevIndex;
             while (nBeginIndex < this.fBus.Devices.Count)
@@ -536,7 +533,6 @@ namespace ComposerSDK
                 PTL900U dev = this.fBus.Devices[nBeginIndex] as PTL900U;
                 if (dev != null)
                 {
-                    ++i;
                     try
                     {
                         dev.Invoke(fSocket);

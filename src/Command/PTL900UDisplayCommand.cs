@@ -273,8 +273,8 @@ namespace ComposerSDK.Command
                     string[] sUnits = new string[number];
                     int[] iDirections = new int[number];
                     string[] sContents = new string[number];
-                    UInt16[] qCantities = new UInt16[number];
-                    string[] sContentsForLog = new string[number];
+                    UInt16[] qQuantities = new UInt16[number];
+                    string[] sQuantitiesForLog = new string[number];
                     string[] sLongSkuInfos = new string[number];
                     for (int i = 0; i < number; i++)
                     {
@@ -291,8 +291,8 @@ namespace ComposerSDK.Command
                         sContents[i] = this.fContents[this.fSentNumber + i];
                         // Convert.ToUInt16 throws OverflowException for negative quantities or
                         // quantities above 65535.
-                        qCantities[i] = Convert.ToUInt16(this.fQuantities[this.fSentNumber + i]);
-                        sContentsForLog[i] = qCantities[i].ToString();
+                        qQuantities[i] = Convert.ToUInt16(this.fQuantities[this.fSentNumber + i]);
+                        sQuantitiesForLog[i] = qQuantities[i].ToString();
                     }
                     if (this.fSender.Device900UType == PTL900UType.PTL900U_S424)
                         this.fSentSRCodes.AddRange(sSRCodes);
@@ -310,7 +310,7 @@ namespace ComposerSDK.Command
                         byte[] data = NetUtil.Get900UDisplayCmdData(
                             this.fLastPickedNumber, number, this.fContents.Count - this.fSentNumber - number,
                             this.fLightMode, this.fSoundMode,
-                            sSRCodes, sContents, qCantities);
+                            sSRCodes, sContents, qQuantities);
                         data = NetUtil.GetModbusData(this.fAddress, data, out transactionId);
                         socket.Send(data);
                         NetUtil.Receive2End(socket, transactionId);
@@ -323,7 +323,7 @@ namespace ComposerSDK.Command
                         byte[] data = NetUtil.Get900UDisplayCmdData(
                             this.fLastPickedNumber, number, this.fContents.Count - this.fSentNumber - number,
                             this.fLightMode, this.fSoundMode, this.background,
-                            sNames, sDescriptions, sUnits, iDirections, sContents, qCantities, sLongSkuInfos);
+                            sNames, sDescriptions, sUnits, iDirections, sContents, qQuantities, sLongSkuInfos);
                         data = NetUtil.GetModbusData(this.fAddress, data, out transactionId);
                         socket.Send(data);
                         NetUtil.Receive2End(socket, transactionId);
@@ -336,7 +336,7 @@ namespace ComposerSDK.Command
                         byte[] data = NetUtil.Get900UDisplayCmdData(
                             this.fLastPickedNumber, number, this.fContents.Count - this.fSentNumber - number,
                             this.fLightMode, this.fSoundMode,
-                            sContents, qCantities);
+                            sContents, qQuantities);
                         data = NetUtil.GetModbusData(this.fAddress, data, out transactionId);
                         socket.Send(data);
                         NetUtil.Receive2End(socket, transactionId);
@@ -345,7 +345,7 @@ namespace ComposerSDK.Command
                         this.fSentNumber += number;
                     }
 
-                    Logger.Instance.Write(((System.Net.IPEndPoint)socket.RemoteEndPoint).Address + "." + fAddress, "显示：行列码：" + string.Join(",", sContents) + "，数量：" + string.Join(",", sContentsForLog), LogLevel.Information);
+                    Logger.Instance.Write(((System.Net.IPEndPoint)socket.RemoteEndPoint).Address + "." + fAddress, "显示：行列码：" + string.Join(",", sContents) + "，数量：" + string.Join(",", sQuantitiesForLog), LogLevel.Information);
                 }
                 // Reached only after a display write. Everything picked means done. Otherwise fall
                 // through and return false to poll next time.
