@@ -469,11 +469,11 @@ namespace ComposerSDK
 			if (this.fDevice600UType == PTL600UType.PTL600U_Surface)
 			{
 				// Surface-type displays use the title layout with Chinese text, and the other
-				// types use the single-line layout. 32 is the light flag used for both.
-				this.DisplayInfo("地址：" + base.Address, string.Empty, string.Empty, 0, 0, 32, 0);
+				// types use the single-line layout. Red, always on, is the light flag used for both.
+				this.DisplayInfo("地址：" + base.Address, string.Empty, string.Empty, 0, 0, (byte)LightFlag.RedOnAlways, 0);
 				return;
 			}
-			this.DisplayInfo(0, "Adress is: " + base.Address, 32, 0);
+			this.DisplayInfo(0, "Adress is: " + base.Address, (byte)LightFlag.RedOnAlways, 0);
 		}
 
 		public override void ClearAll()

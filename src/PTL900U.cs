@@ -143,18 +143,18 @@ namespace ComposerSDK
             {
                 //PAN为SrCode
                 //中间为数量
-                this.Display(srCode, addrCode, quantity, (byte)32, 0);
+                this.Display(srCode, addrCode, quantity, (byte)LightFlag.RedOnAlways, 0);
             }
             else if (fDevice900UType == PTL900UType.PTL900U_S2)
             {
                 //PAN为名称
                 //中间为数量
-                this.Display(name, description, unit, direction, addrCode, quantity, (byte)32, 0);
+                this.Display(name, description, unit, direction, addrCode, quantity, (byte)LightFlag.RedOnAlways, 0);
             }
             else
             {
                 //第一行为数量
-                this.Display(addrCode, quantity, (byte)32, 0);
+                this.Display(addrCode, quantity, (byte)LightFlag.RedOnAlways, 0);
             }
         }
 

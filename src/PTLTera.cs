@@ -38,11 +38,11 @@ namespace ComposerSDK
 
         public override void DisplayAll()
         {
-            // A 100-entry flag list. The first Address entries are set to 32 and the rest stay 0;
-            // for example, Address 3 gives 32,32,32,0,...
+            // A 100-entry flag list. The first Address entries are set to RedOnAlways (32) and the
+            // rest stay 0; for example, Address 3 gives 32,32,32,0,...
             List<byte> lightFlag = new List<byte>(new byte[100]);
             for (int i = 0; i < Address && i < lightFlag.Count; i++)
-                lightFlag[i] = 32;
+                lightFlag[i] = (byte)LightFlag.RedOnAlways;
             Display(lightFlag);
         }
 

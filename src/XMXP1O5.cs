@@ -121,7 +121,7 @@ namespace ComposerSDK
         public override void DisplayAll()
         {
             //Dsp 0
-            DisplayInfo(0, "Ad" + Address.ToString(), 32, 0);
+            DisplayInfo(0, "Ad" + Address.ToString(), (byte)LightFlag.RedOnAlways, 0);
 
             //Light Towere
             for (int i = 0; i < fLightHourseCount; i++)

@@ -31,7 +31,7 @@ namespace ComposerSDK.Command
 
         PTL900U fSender;
         private int fAddress;
-        private byte fLightMode = 0x20;
+        private byte fLightMode = (byte)LightFlag.RedOnAlways;
         private byte fSoundMode;
         int fSentNumber = 0;
         int fLastPickedNumber = 0;
